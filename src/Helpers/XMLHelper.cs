@@ -1,0 +1,65 @@
+using Library;
+using Library.Models;
+using Library.Models.XMLModel;
+using Library.Models.XMLModel.UniversalInterChange.UniversalTransaction;
+using Newtonsoft.Json;
+using System.Xml;
+using System.Xml.Serialization;
+
+
+namespace Library.Helpers
+{
+    public class XMLHelper
+    {
+        public string _xml { get; set; }
+        public KeyFiles key { get; set; } = new KeyFiles();
+
+        public XMLHelper(string xml)
+        {
+            _xml = xml;
+        }
+
+        public void SetKey()
+        {
+            //remove all namespace
+            string newXML = _xml.StringRemoveAllNamespaces(); //removes all namespaces
+
+        }
+
+        public KeyFiles UniversalTransaction()
+        {
+            // Stays null unless the document is universal interchange and the company code node
+            // exists, so callers must check for null.
+            KeyFiles key = null;
+            XmlNode node = null;
+            if (isUniversalInterchangeFormat())
+            {
+                // Checking the node first means the chained property access below only runs when
+                // the code element is present.
+                node = _xml.XMLGetNode("/UniversalInterchange/Body/UniversalTransaction/TransactionInfo/DataContext/Company/Code");
+                if (node != null)
+                {
+                    // The whole document is converted to JSON and deserialized only to read this
+                    // one value.
+                    var ui = JsonConvert.DeserializeObject<Universalinterchange>(_xml.XMLToJson());
+                    key = new KeyFiles()
+                    {
+                        companycode = ui.Body.UniversalTransaction.TransactionInfo.DataContext.Company.Code,
+                    };
+                }
+            }
+
+            return key;
+        }
+
+
+        /// <summary>
+        /// True when a Body node under UniversalInterchange resolves; used as a cheap format test
+        /// before the deeper lookup.
+        /// </summary>
+        private bool isUniversalInterchangeFormat()
+        {
+            return _xml.XMLGetNode("/UniversalInterchange/Body/") != null ? true : false;
+        }
+    }
+}
