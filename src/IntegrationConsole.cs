@@ -48,3 +48,14 @@ namespace Library
         public string emails { get; set; }
     }
 }
+
+namespace Library
+{
+    /// <summary>
+    /// The IntegrationConsole of the running service; the procedures write to its folders.
+    /// </summary>
+    public static class IntegrationConsoles
+    {
+        public static IntegrationConsole globalVariables { get; set; }
+    }
+}

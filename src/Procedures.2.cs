@@ -266,7 +266,7 @@ namespace Library
                     if (Library.Email.EmailAddressValidator.Msdn(send.uri))
                     {
                         FileInfo outboundXml = new FileInfo(outboundXmlFile);
-                        IEmailProvider email = new EmailProvider("mail.smtp2go.com", 587, "integration@mailhost.example", "SMTP_PASSWORD_PLACEHOLDER", log);
+                        IEmailProvider email = new EmailProvider(GlobalVariables.appsettings?["SmtpHost"] ?? "mail.smtp2go.com", (GlobalVariables.appsettings?["SmtpPort"] ?? "587").ToSafeInt(), "integration@mailhost.example", "SMTP_PASSWORD_PLACEHOLDER", log);
                         string subject = "DALRIVIO Integration: " + outboundXml.Name;
                         string content = "Please see the attachment file.";
 

@@ -1,7 +1,7 @@
 using Library;
 using Library.Models;
-using Library.Models.XMLModel;
-using Library.Models.XMLModel.UniversalInterChange.UniversalTransaction;
+using static Library.Models.XMLModel;
+using static Library.Models.XMLModel.UniversalInterChange.UniversalTransaction;
 using Newtonsoft.Json;
 using System.Xml;
 using System.Xml.Serialization;
@@ -59,7 +59,7 @@ namespace Library.Helpers
         /// </summary>
         private bool isUniversalInterchangeFormat()
         {
-            return _xml.XMLGetNode("/UniversalInterchange/Body/") != null ? true : false;
+            return _xml.XMLGetNode("/UniversalInterchange/Body") != null ? true : false;
         }
     }
 }

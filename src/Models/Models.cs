@@ -31,18 +31,4 @@ namespace Library.Models
         eAdaptor_To_SoapEnvelop,
         e_Adapter_to_dorratec
     }
-
-    public enum IntegrationType
-    {
-        Integration_Inbound,
-        Integration_Output,
-        Cron,
-    }
-
-    public enum httpMethod
-    {
-        GET,
-        POST,
-        PUT
-    }
 }
