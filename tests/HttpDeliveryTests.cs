@@ -1,0 +1,223 @@
+using Library.Cryption;
+using Library.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Library.Tests
+{
+    public class HttpDeliveryTests : TestBase
+    {
+        private const string Shipment = "<UniversalShipment xmlns=\"http://www.cargowise.com/Schemas/Universal/2011/11\"><Shipment><WayBillNumber>WB1</WayBillNumber></Shipment></UniversalShipment>";
+        private const string Interchange = "<?xml version=\"1.0\" encoding=\"utf-8\"?><UniversalInterchange xmlns=\"http://www.cargowise.com/Schemas/Universal/2011/11\"><Header><SenderID>S</SenderID></Header><Body>" + Shipment + "</Body></UniversalInterchange>";
+        private readonly Endpoint _endpoint = new Endpoint();
+
+        private tblSend Send(string path = "in") => new tblSend { uri = _endpoint.Url + path, username = "user", password = "secret", company_code = "COMP", server_id = "SRV", enterprise_id = "ENT" };
+
+        private static string Basic => "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:secret"));
+
+        private static string Payload(string envelope)
+        {
+            string message = XDocument.Parse(envelope).Descendants().Single(e => e.Name.LocalName == "Message").Value.Trim();
+            return Encoding.UTF8.GetString(Crypt.Decompress(Convert.FromBase64String(message)));
+        }
+
+        public override void Dispose()
+        {
+            _endpoint.Dispose();
+            base.Dispose();
+        }
+
+        [Fact]
+        public void OutboundEadapterPostsTheFileInASendStreamEnvelope()
+        {
+            string file = Incoming(Interchange);
+
+            var first = Procedures.ver_one_to_outboundeadapter(file, Log, Model(Send()));
+            var second = Procedures.eadapter_to_outboundeadapter(file, Log, Model(Send()));
+
+            Assert.True(first.Item1, first.Item2);
+            Assert.True(second.Item1, second.Item2);
+            Assert.Equal(2, _endpoint.Requests.Count);
+            Assert.All(_endpoint.Requests, r =>
+            {
+                Assert.Equal("POST", r.Method);
+                Assert.Equal(Basic, r.Headers["Authorization"]);
+                Assert.Equal(Interchange, Payload(r.Body));
+            });
+            Assert.Contains("MessagePurpose=\"PURPOSE\"", _endpoint.Requests[1].Body);
+        }
+
+        [Fact]
+        public void InboundEadapterPostsTheShipmentOutOfTheInterchange()
+        {
+            string file = Incoming(Interchange);
+
+            var result = Procedures.eadapter_to_inboundeadapter(file, Log, Model(Send()));
+            var second = Procedures.eadapter_to_inboundeadapter2(file, Log, JsonConvert.DeserializeObject<RecipientIntegrationModel>(Model(Send())));
+
+            Assert.True(result.Item1, result.Item2);
+            Assert.True(second.Item1, second.Item2);
+            Assert.All(_endpoint.Requests, r =>
+            {
+                Assert.Equal("POST", r.Method);
+                Assert.StartsWith("application/xml", r.ContentType);
+                Assert.Equal(Basic, r.Headers["Authorization"]);
+                Assert.Equal("<UniversalShipment><Shipment><WayBillNumber>WB1</WayBillNumber></Shipment></UniversalShipment>", r.Body);
+            });
+            Assert.Equal(2, _endpoint.Requests.Count);
+        }
+
+        [Fact]
+        public void XmlEventApiPostsWithItsContentType()
+        {
+            string file = Incoming(Interchange);
+
+            var application = Procedures.eadapter_to_xmleventapi_contentTypeApplication(file, Log, Model(Send()));
+            var text = Procedures.eadapter_to_xmleventapi_contentTypeText(file, Log, Model(Send()));
+
+            Assert.True(application.Item1, application.Item2);
+            Assert.True(text.Item1, text.Item2);
+            Assert.StartsWith("application/xml", _endpoint.Requests[0].ContentType);
+            Assert.Equal(Interchange.Substring(Interchange.IndexOf("?>") + 2), _endpoint.Requests[0].Body);
+            Assert.StartsWith("text/xml", _endpoint.Requests[1].ContentType);
+            Assert.Equal(Interchange, _endpoint.Requests[1].Body);
+        }
+
+        [Fact]
+        public void ApiPostsJsonWithTheCompanyCodeAsUser()
+        {
+            string file = Incoming(Shipment);
+
+            var result = Procedures.eadapter_to_api(file, Log, Model(Send()));
+
+            Assert.True(result.Item1, result.Item2);
+            var request = _endpoint.Requests.Single();
+            Assert.StartsWith("application/json", request.ContentType);
+            Assert.Equal(Basic, request.Headers["Authorization"]);
+            JObject body = JObject.Parse(request.Body);
+            Assert.Equal("COMP", (string)body["user_id"]);
+            Assert.Equal(Shipment, (string)body["xmlString"]);
+        }
+
+        [Fact]
+        public void SoapPostsWithBasicAuthOrWithXHeaders()
+        {
+            string file = Incoming(Shipment);
+            var model = JsonConvert.DeserializeObject<RecipientIntegrationModel>(Model(Send()));
+            model.targeturl = "http://target.example/service";
+
+            var basic = Procedures.eadapter_to_soap(file, Log, Model(Send()));
+            var headers = Procedures.eadapter_to_soap_v1(file, Log, model);
+
+            Assert.True(basic.Item1, basic.Item2);
+            Assert.True(headers.Item1, headers.Item2);
+            Assert.Equal(Basic, _endpoint.Requests[0].Headers["Authorization"]);
+            Assert.Equal(Shipment, _endpoint.Requests[0].Body);
+            var request = _endpoint.Requests[1];
+            Assert.Null(request.Headers["Authorization"]);
+            Assert.Equal("user", request.Headers["x-username"]);
+            Assert.Equal("secret", request.Headers["x-password"]);
+            Assert.Equal("http://target.example/service", request.Headers["x-target-url"]);
+            Assert.Equal(Shipment, request.Body);
+        }
+
+        [Fact]
+        public void SoapEnvelopeCarriesTheGzippedFileAndTheTrackingId()
+        {
+            string guid = Guid.NewGuid().ToString();
+            string file = Incoming(Shipment, $"XUS_{guid}.xml");
+            var model = JsonConvert.DeserializeObject<RecipientIntegrationModel>(Model(Send()));
+
+            var plain = Procedures.eadaptor_to_soapenvelop(file, Log, Model(Send()));
+            var contentType = Procedures.eadaptor_to_soapenvelop_contenttype(file, Log, model, "text/xml");
+            var header = Procedures.eadaptor_to_soapenvelop_header(file, Log, model);
+
+            Assert.True(plain.Item1, plain.Item2);
+            Assert.True(contentType.Item1, contentType.Item2);
+            Assert.True(header.Item1, header.Item2);
+            Assert.Equal(3, _endpoint.Requests.Count);
+            Assert.All(_endpoint.Requests, r =>
+            {
+                Assert.Equal("http://CargoWise.com/eHub/2010/06/eAdapterStreamedService/SendStream", r.Headers["soapAction"]);
+                Assert.Contains($"TrackingID=\"{guid}\"", r.Body);
+                Assert.Equal(Shipment, Payload(r.Body));
+            });
+            Assert.StartsWith("text/xml", _endpoint.Requests[1].ContentType);
+        }
+
+        [Fact]
+        public void DorratecGetsATokenThenPostsWithBearer()
+        {
+            using var auth = new Endpoint(r => (200, "{\"token_type\":\"Bearer\",\"access_token\":\"TOKEN1\"}"));
+            string settings = Path.Combine(Work, "oAuthSettings", "RECIP.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            File.WriteAllText(settings, JsonConvert.SerializeObject(new DORRATEC_oAuth { uri = auth.Url, client_id = "cid", scope = "sc", client_secret = "cs", grant_type = "client_credentials" }));
+            string file = Incoming(Shipment);
+
+            var result = Procedures.eadapter_to_dorratec(file, Log, Model(Send()));
+
+            Assert.True(result.Item1, result.Item2);
+            var token = auth.Requests.Single();
+            Assert.StartsWith("application/x-www-form-urlencoded", token.ContentType);
+            Assert.Equal("client_id=cid&scope=sc&client_secret=cs&grant_type=client_credentials", token.Body);
+            var post = _endpoint.Requests.Single();
+            Assert.Equal("Bearer TOKEN1", post.Headers["Authorization"]);
+            Assert.Equal(Shipment, post.Body);
+        }
+
+        [Fact]
+        public void NoSendsIsRefusedAndLogged()
+        {
+            string file = Incoming(Shipment);
+            string none = Model();
+
+            var results = new[]
+            {
+                Procedures.ver_one_to_outboundeadapter(file, Log, none),
+                Procedures.eadapter_to_xmleventapi_contentTypeApplication(file, Log, none),
+                Procedures.eadapter_to_api(file, Log, none),
+                Procedures.eadapter_to_soap(file, Log, none),
+                Procedures.eadaptor_to_soapenvelop(file, Log, none),
+                Procedures.eadapter_to_dorratec(file, Log, none),
+            };
+
+            Assert.All(results, r =>
+            {
+                Assert.False(r.Item1);
+                Assert.Contains("Please contact the developer to setup the Sending url.", r.Item2);
+            });
+            Assert.Contains("RECIP Please contact the developer to setup the Sending url.", ErrorLog());
+            Assert.Empty(_endpoint.Requests);
+        }
+
+        [Fact]
+        public void FailingEndpointGivesFalseWithTheStatus()
+        {
+            using var failing = new Endpoint(r => (r.Path.EndsWith("bad") ? 400 : 500, "nope"));
+            string file = Incoming(Shipment);
+            tblSend bad = Send(), error = Send();
+            bad.uri = failing.Url + "bad";
+            error.uri = failing.Url + "error";
+
+            var outbound = Procedures.eadapter_to_outboundeadapter(file, Log, Model(error));
+            var text = Procedures.eadapter_to_xmleventapi_contentTypeText(file, Log, Model(bad));
+            var soap = Procedures.eadapter_to_soap(file, Log, Model(error));
+            var api = Procedures.eadapter_to_api(file, Log, Model(bad));
+
+            Assert.False(outbound.Item1);
+            Assert.Contains("500", outbound.Item2);
+            Assert.False(text.Item1);
+            Assert.Contains("400", text.Item2);
+            Assert.False(soap.Item1);
+            Assert.Contains("InternalServerError", soap.Item2);
+            Assert.False(api.Item1);
+            Assert.Contains("400", api.Item2);
+        }
+    }
+}
