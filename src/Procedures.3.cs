@@ -38,7 +38,7 @@ namespace Library
 
             string myxml = File.ReadAllText(outboundXmlFile);
             string extra = string.Empty;
-            if (outboundXmlFile.isXMLValid())
+            if (!outboundXmlFile.isXMLValid())
                 return new ValueTuple<bool, string>(false, "Send Message UnSuccessful. Invalid XML Format.");
             else
             {
@@ -54,6 +54,9 @@ namespace Library
 
                     if (recipientModel.isImport)
                     {
+                        var body = Extensions.XMLGetNode(myxml, $"/UniversalInterchange/Body");
+                        if (body != null)
+                            myxml = body.InnerXml;
                         var firstData = Extensions.XMLGetLastNodes(myxml, $"/UniversalShipment/Shipment/DataContext/Company/Code");
                         var secondData = Extensions.XMLGetLastNodes(myxml, $"/UniversalShipment/Shipment/DataContext/ServerID");
                         var thirdData = Extensions.XMLGetLastNodes(myxml, $"/UniversalShipment/Shipment/DataContext/EnterpriseID");
@@ -383,7 +386,7 @@ namespace Library
 
             string myxml = File.ReadAllText(outboundXmlFile);
             string extra = string.Empty;
-            if (outboundXmlFile.isXMLValid())
+            if (!outboundXmlFile.isXMLValid())
                 return new ValueTuple<bool, string>(false, "Send Message UnSuccessful. Invalid XML Format.");
             else
             {
@@ -858,7 +861,7 @@ namespace Library
                         string _fileName = string.Empty;
                         var _Ownerref = Extensions.XMLGetNode(sourceData, $"UniversalInterchange/Body/UniversalTransaction/TransactionInfo/ShipmentCollection/Shipment/OwnerRef");
                         var _Accdate = Extensions.XMLGetNode(sourceData, $"UniversalInterchange/Body/UniversalTransaction/TransactionInfo/ShipmentCollection/Shipment/JobCosting/ChargeLineCollection/ChargeLine/CostInvoiceDate");
-                        string _AccDate = String.IsNullOrEmpty($"{_Accdate}") ? string.Empty : DateTime.Parse(_Accdate.InnerText).ToString("dd-mm-yyyy");
+                        string _AccDate = String.IsNullOrEmpty($"{_Accdate}") ? string.Empty : DateTime.Parse(_Accdate.InnerText).ToString("dd-MM-yyyy");
                         log.Information($"OwnerRef: " + (_Ownerref == null ? "" : _Ownerref.InnerText));
 
                         //for checking the data to the database
@@ -931,7 +934,7 @@ namespace Library
                         string _destination = recipientModel.sends[1].uri.isDirectoryExist();
                         string _fileName = string.Empty;
                         var _Accdate = Extensions.XMLGetNode(sourceData, $"/UniversalInterchange/Body/UniversalTransactionBatch/TransactionBatch/TransactionCollection/Transaction/PostDate");
-                        string _AccDate = String.IsNullOrEmpty($"{_Accdate}") ? string.Empty : DateTime.Parse(_Accdate.InnerText).ToString("dd-mm-yyyy");
+                        string _AccDate = String.IsNullOrEmpty($"{_Accdate}") ? string.Empty : DateTime.Parse(_Accdate.InnerText).ToString("dd-MM-yyyy");
 
                         //for checking the data to the database
                         _fileName = "CompliantRef" + datasource + "_" + _AccDate +

@@ -36,7 +36,7 @@ namespace Library.Tests
             GlobalVariables.Errorlogfile = Path.Combine(Work, "Logs", "error.txt");
             IntegrationConsole console = new IntegrationConsole();
             foreach (PropertyInfo folder in typeof(IntegrationConsole).GetProperties().Where(p => p.Name.EndsWith("Folder")))
-                folder.SetValue(console, Path.Combine(Work, folder.Name));
+                folder.SetValue(console, Directory.CreateDirectory(Path.Combine(Work, folder.Name)).FullName);
             IntegrationConsoles.globalVariables = console;
         }
 
