@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # The README's test command: installs the local servers the tests need when missing, starts them on
-# 127.0.0.1 (FTP on port 21, sshd for SFTP on port 2222), runs dotnet test, and stops what it started.
+# 127.0.0.1 (FTP on port 21 and, for the client's own port, 2121; sshd for SFTP on port 2222), runs dotnet test, and stops what it started.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
@@ -10,9 +10,9 @@ if ! dpkg -s python3-pyftpdlib openssh-server >/dev/null 2>&1; then
 fi
 
 servers=$(mktemp -d)
-export FTP_HOST=127.0.0.1 FTP_USER=ftpuser FTP_PASS=ftppass FTP_DIR="$servers/ftp"
+export FTP_HOST=127.0.0.1 FTP_OTHER_PORT=2121 FTP_USER=ftpuser FTP_PASS=ftppass FTP_DIR="$servers/ftp" FTP_OTHER_DIR="$servers/ftp-other"
 export SFTP_HOST=127.0.0.1 SFTP_PORT=2222 SFTP_USER=sftptest SFTP_PASS=sftppass
-mkdir -p "$FTP_DIR"
+mkdir -p "$FTP_DIR" "$FTP_OTHER_DIR"
 
 id "$SFTP_USER" >/dev/null 2>&1 || useradd -m "$SFTP_USER"
 echo "$SFTP_USER:$SFTP_PASS" | chpasswd
@@ -31,6 +31,8 @@ CONFIG
 
 /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 21 -w -d "$FTP_DIR" -u "$FTP_USER" -P "$FTP_PASS" >"$servers/ftp.log" 2>&1 &
 ftp_pid=$!
+/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p "$FTP_OTHER_PORT" -w -d "$FTP_OTHER_DIR" -u "$FTP_USER" -P "$FTP_PASS" >>"$servers/ftp.log" 2>&1 &
+ftp_pid="$ftp_pid $!"
 /usr/sbin/sshd -f "$servers/sshd_config"
 trap 'kill $ftp_pid 2>/dev/null || true; kill $(cat "$servers/sshd.pid" 2>/dev/null) 2>/dev/null || true; rm -rf "$servers"' EXIT
 sleep 1

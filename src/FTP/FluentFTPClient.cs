@@ -48,8 +48,7 @@ namespace Library.FTP
         private SftpClient Sclient = null;
 
         /// <summary>
-        /// The port is kept for SFTP; the plain Connect overload does not pass it to the FTP
-        /// client.
+        /// The port is kept for the plain Connect and for SFTP.
         /// </summary>
         public FluentFTPClient(Serilog.Core.Logger _log,string uri, string username, string password, string type = "FTP",int port = 21)
         {
@@ -106,8 +105,7 @@ namespace Library.FTP
         #region SFTP Method
 
         /// <summary>
-        /// Despite the SFTP log lines, this opens a plain FTP connection and ignores the stored
-        /// port.
+        /// Despite the SFTP log lines, this opens a plain FTP connection on the stored port.
         /// </summary>
         public (bool status, string message) Connect()
         {
@@ -121,7 +119,7 @@ namespace Library.FTP
                 log.Information($"Username: {FtpCredential.Userame}");
 
                 log.Information($"Attempt Ftp Connection");
-                client = new FtpClient(FtpCredential.Uri, FtpCredential.Userame, FtpCredential.password);
+                client = new FtpClient(FtpCredential.Uri, FtpCredential.Userame, FtpCredential.password, FtpCredential.port);
                 // Connect timeout is 60000 ms, which is 60 seconds.
                 client.Config.ConnectTimeout = 60000;
                 client.Connect();
@@ -264,15 +262,14 @@ namespace Library.FTP
         }
 
         /// <summary>
-        /// OpenWrite does not truncate, so a shorter download over a longer existing file leaves
-        /// trailing old bytes.
+        /// An existing local file is replaced.
         /// </summary>
         public (bool status, string message) SDownloadFile(string filename, string FTPfilename)
         {
             try
             {
                 log.Information($"Download " + FTPfilename + " to " + filename + ".");
-                using (Stream fileStream = System.IO.File.OpenWrite(filename))
+                using (Stream fileStream = System.IO.File.Create(filename))
                 {
                     Sclient.DownloadFile(FTPfilename, fileStream, (ftpLog) => log.Information(ftpLog.ToString()));
                 }
