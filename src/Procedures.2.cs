@@ -255,11 +255,11 @@ namespace Library
 
                 log.Information($"DB Message Purpose ID         : {recipientModel.msgpurpose.Id}");
                 log.Information($"DB RecipientID                : {recipientModel.msgpurpose.RecipientId}");
-                log.Information($"Type                          : {recipientModel.sends[0].type}");
-                log.Information($"Sending Message               : {fileName} to {recipientModel.sends[0].uri}");
+                log.Information($"Type                          : {recipientModel.sends.FirstOrDefault()?.type}");
+                log.Information($"Sending Message               : {fileName} to {recipientModel.sends.FirstOrDefault()?.uri}");
                 log.Information($"Message Purpose               : {(subpath.Count() == 2 ? subpath[1] : string.Empty)}");
-                log.Information($"Recipient ID (DB CompanyCode) : {recipientModel.sends[0].company_code}");
-                log.Information($"Sender ID (DB ServerID)       : {recipientModel.sends[0].server_id}");
+                log.Information($"Recipient ID (DB CompanyCode) : {recipientModel.sends.FirstOrDefault()?.company_code}");
+                log.Information($"Sender ID (DB ServerID)       : {recipientModel.sends.FirstOrDefault()?.server_id}");
 
                 foreach (tblSend send in recipientModel.sends)
                 {
