@@ -34,6 +34,7 @@ namespace System.Data.SqlClient
         private const string Procedures = "CREATE TABLE IF NOT EXISTS __procedures (name TEXT PRIMARY KEY, body TEXT NOT NULL)";
         private static readonly Regex CreateProcedure = new Regex(@"^\s*CREATE\s+PROC(?:EDURE)?\s+\[?(\w+)\]?(.*?)\bAS\b(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private CommandType _commandType = CommandType.Text;
+        private bool _resolved;
 
         public override CommandType CommandType
         {
@@ -81,24 +82,19 @@ namespace System.Data.SqlClient
             return Run(() => base.ExecuteReader(behavior));
         }
 
+        /// <summary>A stored procedure's name is replaced by its body before the first run.</summary>
         private T Run<T>(Func<T> execute)
         {
-            if (_commandType != CommandType.StoredProcedure)
-                return execute();
-            string name = CommandText;
-            using (var find = new SqliteCommand(Procedures + ";SELECT body FROM __procedures WHERE name = @name", Connection))
+            if (_commandType == CommandType.StoredProcedure && !_resolved)
             {
-                find.Parameters.AddWithValue("@name", name.Trim('[', ']', ' '));
-                base.CommandText = (find.ExecuteScalar() as string) ?? throw new InvalidOperationException("Could not find stored procedure '" + name + "'.");
+                using (var find = new SqliteCommand(Procedures + ";SELECT body FROM __procedures WHERE name = @name", Connection))
+                {
+                    find.Parameters.AddWithValue("@name", CommandText.Trim('[', ']', ' '));
+                    base.CommandText = (find.ExecuteScalar() as string) ?? throw new InvalidOperationException("Could not find stored procedure '" + CommandText + "'.");
+                }
+                _resolved = true;
             }
-            try
-            {
-                return execute();
-            }
-            finally
-            {
-                base.CommandText = name;
-            }
+            return execute();
         }
     }
 }
