@@ -382,9 +382,7 @@ namespace Library
                 + @"<tr><th style = ""background-color:#657b83;border-color:#93a1a1;border-style:solid;border-width:1px;color:#fdf6e3;font-family:Arial, sans-serif;font-size:22px;font-weight:normal;overflow:hidden;padding:5px 5px;word-break:normal;"" colspan=""7""><p><b> </b></p></th></tr>"
                 + @"</thead>";
             string table = "<tbody>";
-            // The header cells are not wrapped in a <tr>, so they rely on the mail client's HTML
-            // repair.
-            table +=
+            table += "<tr>" +
                      "<td style=\"text-align:center;vertical-align:top;background-color:#fdf6e3;border-color:#93a1a1;border-style:solid;border-width:1px;color:#002b36;font-family:Arial, sans-serif;font-size:14px;overflow:hidden;padding:5px 5px;word-break:normal;\">#</td>" +
                      "<td style=\"text-align:center;vertical-align:top;background-color:#eee8d5;border-color:#93a1a1;border-style:solid;border-width:1px;color:#002b36;font-family:Arial, sans-serif;font-size:14px;overflow:hidden;padding:10px 5px;word-break:normal;\">Integration Type</td>" +
                      "<td style=\"text-align:center;vertical-align:top;background-color:#fdf6e3;border-color:#93a1a1;border-style:solid;border-width:1px;color:#002b36;font-family:Arial, sans-serif;font-size:14px;overflow:hidden;padding:10px 5px;word-break:normal;\">RecipientID</td>" +
@@ -392,7 +390,7 @@ namespace Library
                      "<td style=\"text-align:center;vertical-align:top;background-color:#fdf6e3;border-color:#93a1a1;border-style:solid;border-width:1px;color:#002b36;font-family:Arial, sans-serif;font-size:14px;overflow:hidden;padding:10px 5px;word-break:normal;\">Latest Creation Time UTC</td>" +
                      "<td style=\"text-align:center;vertical-align:top;background-color:#eee8d5;border-color:#93a1a1;border-style:solid;border-width:1px;color:#002b36;font-family:Arial, sans-serif;font-size:14px;overflow:hidden;padding:10px 5px;word-break:normal;\">SendTo</td>" +
 
-                     "<td style=\"text-align:center;vertical-align:top;background-color:#fdf6e3;border-color:#93a1a1;border-style:solid;border-width:1px;color:#002b36;font-family:Arial, sans-serif;font-size:14px;overflow:hidden;padding:10px 5px;word-break:normal;\">Error Msg.</td>"
+                     "<td style=\"text-align:center;vertical-align:top;background-color:#fdf6e3;border-color:#93a1a1;border-style:solid;border-width:1px;color:#002b36;font-family:Arial, sans-serif;font-size:14px;overflow:hidden;padding:10px 5px;word-break:normal;\">Error Msg.</td></tr>"
                     ;
 
             int index = 0;
@@ -405,9 +403,7 @@ namespace Library
                 index++;
                 if (item.model == null)
                 {
-                    // This row passes six cells while the others pass seven, so the columns shift
-                    // left by one.
-                    table += createrow(index.ToString(), "Settings not found!", file.FullName, file.CreationTime.ToString(), "", "");
+                    table += createrow(index.ToString(), "Settings not found!", "", file.FullName, file.CreationTime.ToString(), "", "");
                     continue;
                 }
 
@@ -545,9 +541,9 @@ namespace Library
                     }
                     else
                     {
-                        // A null value becomes null, which throws when it is set on a non-nullable
-                        // value-type property.
-                        value = Convert.ChangeType(kvp.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
+                        // A Nullable property takes its underlying type, and null stays null.
+                        Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                        value = kvp.Value == null ? null : Convert.ChangeType(kvp.Value, type, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     property.SetValue(model, value, null);

@@ -151,7 +151,8 @@ namespace Library.Helpers
                         }
                         else
                         {
-                            // This is a file entry, extract it
+                            // This is a file entry, extract it into its folder, made when missing
+                            Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
                             using (Stream entryStream = entry.Open())
                             using (FileStream fileStream = new FileStream(entryPath, FileMode.Create))
                             {
