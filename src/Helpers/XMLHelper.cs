@@ -36,7 +36,7 @@ namespace Library.Helpers
             {
                 // Checking the node first means the chained property access below only runs when
                 // the code element is present.
-                node = _xml.XMLGetNode("/UniversalInterchange/Body/UniversalTransaction/TransactionInfo/DataContext/Company/Code");
+                node = _xml.StringRemoveAllNamespaces().XMLGetNode("/UniversalInterchange/Body/UniversalTransaction/TransactionInfo/DataContext/Company/Code");
                 if (node != null)
                 {
                     // The whole document is converted to JSON and deserialized only to read this
@@ -59,7 +59,7 @@ namespace Library.Helpers
         /// </summary>
         private bool isUniversalInterchangeFormat()
         {
-            return _xml.XMLGetNode("/UniversalInterchange/Body") != null ? true : false;
+            return _xml.StringRemoveAllNamespaces().XMLGetNode("/UniversalInterchange/Body") != null ? true : false;
         }
     }
 }
