@@ -290,7 +290,7 @@ namespace Library
                                         subect += "<DataTarget><Type>" + subdata.ChildNodes[0].InnerXml + "</Type></DataTarget>";
                                     }
                                     item["DataContext"].InnerXml = "<DataTargetCollection>" + subect + "</DataTargetCollection>";
-                                    var CustomizedFieldCollection = Extensions.XMLGetNodes(item.OuterXml, $"/SubShipment/CustomizedFieldCollection");
+                                    var CustomizedFieldCollection = Extensions.XMLGetNode(item.OuterXml, $"/SubShipment/CustomizedFieldCollection");
                                     foreach (XmlNode datatype in fourthData)
                                     {
                                         if (datatype["Type"].InnerText.ToLower() != "forwardingconsol")
@@ -611,7 +611,7 @@ namespace Library
                             {
                                 subect += "<DataTarget><Type>" + subdata.ChildNodes[0].InnerXml + "</Type></DataTarget>";
                             }
-                            var CustomizedFieldCollection = Extensions.XMLGetNodes(item.OuterXml, $"/SubShipment/CustomizedFieldCollection");
+                            var CustomizedFieldCollection = Extensions.XMLGetNode(item.OuterXml, $"/SubShipment/CustomizedFieldCollection");
                             item["DataContext"].InnerXml = "<DataTargetCollection>" + subect + "</DataTargetCollection>";
                             foreach (XmlNode datatype in fourthData)
                             {
@@ -898,7 +898,7 @@ namespace Library
                         else
                         {
                             //If we detect duplicate, For easy view we need to categorize the files we created.
-                            var _value = Directory.GetFiles(_destination).Where(e => e.Contains(_fileName));
+                            var _value = Directory.GetFiles(Path.GetDirectoryName(dest)).Where(e => e.Contains(_fileName));
                             dest = $"{dest}_{_value.Count()}.xml";
                             sourceFile.CopyTo(dest, true);
                             string _place = recipientModel.sends[2].uri.isDirectoryExist();
@@ -969,7 +969,7 @@ namespace Library
                         else
                         {
                             //If we detect duplicate, For easy view we need to categorize the files we created.
-                            var _value = Directory.GetFiles(_destination).Where(e => e.Contains(_fileName));
+                            var _value = Directory.GetFiles(Path.GetDirectoryName(dest)).Where(e => e.Contains(_fileName));
                             dest = $"{dest}_{_value.Count()}.xml";
                             sourceFile.CopyTo(dest, true);
                             string _place = recipientModel.sends[2].uri.isDirectoryExist();

@@ -109,6 +109,25 @@ namespace Library.Tests
         }
 
         [Fact]
+        public void ExportGivesASubShipmentWithoutCustomizedFieldsItsOriginalFields()
+        {
+            using var cargowise = new Endpoint(r => (200, "<Accepted/>"));
+            string file = Incoming("<UniversalShipment" + Namespace + "><Shipment><DataContext><DataSourceCollection>"
+                + "<DataSource><Type>ForwardingConsol</Type><Key>C001</Key></DataSource><DataSource><Type>ForwardingShipment</Type><Key>S001</Key></DataSource></DataSourceCollection></DataContext>"
+                + "<SubShipmentCollection><SubShipment><DataContext><DataSourceCollection><DataSource><Type>ForwardingShipment</Type><Key>S001</Key></DataSource></DataSourceCollection></DataContext>"
+                + "<WayBillNumber>HB1</WayBillNumber></SubShipment></SubShipmentCollection></Shipment></UniversalShipment>");
+            const string subShipment = "<WayBillNumber>HB1</WayBillNumber><CustomizedFieldCollection><CustomizedField><DataType>String</DataType><Key>Original_ForwardingShipment</Key><Value>S001</Value></CustomizedField></CustomizedFieldCollection></SubShipment>";
+
+            var export = Procedures.export_to_cargowise(file, Log, Recipient("http://unused", false));
+            var original = Procedures.export_to_cargowise_original(file, Log, Recipient(cargowise.Url, false));
+
+            Assert.True(export.Item1, export.Item2);
+            Assert.True(original.Item1, original.Item2);
+            Assert.Contains(subShipment, File.ReadAllText(Path.Combine(IntegrationConsoles.globalVariables.ConvertedFolder, "ForwardingShipment S001.xml")));
+            Assert.Contains(subShipment, cargowise.Requests.Single().Body);
+        }
+
+        [Fact]
         public void ExportRefusesAFileThatIsNotXml()
         {
             string file = Incoming("not xml");
@@ -133,15 +152,19 @@ namespace Library.Tests
                 Procedures.backup_filerename(Incoming(shipment, "a.xml"), Log, model),
                 Procedures.backup_filerename(Incoming(shipment, "b.xml"), Log, model),
                 Procedures.backup_filerename(Incoming(transaction, "c.xml"), Log, model),
+                Procedures.backup_filerename(Incoming(transaction, "c2.xml"), Log, model),
+                Procedures.backup_filerename(Incoming(transaction, "c3.xml"), Log, model),
                 Procedures.backup_filerename(Incoming(batch, "d.xml"), Log, model),
             };
 
             Assert.All(results, r => Assert.Equal((string.Empty, string.Empty), r));
             Assert.Equal(shipment, File.ReadAllText(Path.Combine(renamed, "CompliantRef_ForwardingShipmentS001_BL_FA1_OwnerRef_FA1.xml")));
             Assert.Single(Directory.GetFiles(renamed, "CompliantRef_ForwardingShipmentS001_BL_FA1_OwnerRef_*_1.xml"));
+            Assert.Equal(new[] { "", "_1", "_2" }.Select(n => "CompliantRef_AR001_05-03-2024_OwnerRef_OWN1_TransactionType__AccountsReceivableInvoice" + n + ".xml"),
+                Directory.GetFiles(Path.Combine(renamed, "job")).Select(Path.GetFileName).OrderBy(n => n, System.StringComparer.Ordinal));
             Assert.Equal(transaction, File.ReadAllText(Path.Combine(renamed, "job", "CompliantRef_AR001_05-03-2024_OwnerRef_OWN1_TransactionType__AccountsReceivableInvoice.xml")));
             Assert.True(File.Exists(Path.Combine(renamed, "CompliantRef_B1_31-12-2024_TransactionType__Batch.xml")));
-            Assert.Equal(new[] { "a.xml", "b.xml", "c.xml", "d.xml" }, Directory.GetFiles(backup).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "a.xml", "b.xml", "c.xml", "c2.xml", "c3.xml", "d.xml" }, Directory.GetFiles(backup).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Empty(Directory.GetFiles(Path.Combine(Work, "RECIP_-_PURPOSE")));
         }
 
@@ -152,6 +175,8 @@ namespace Library.Tests
 
             Assert.Equal("CMP1", new XMLHelper(Interchange(string.Format(transaction, Namespace))).UniversalTransaction().companycode);
             Assert.Equal("CMP1", new XMLHelper(Interchange(string.Format(transaction, "")).Replace(Namespace, "")).UniversalTransaction().companycode);
+            string twoSources = transaction.Replace("<DataContext>", "<DataContext><DataSourceCollection><DataSource><Type>AccountsReceivableInvoice</Type><Key>AR1</Key></DataSource><DataSource><Type>ForwardingShipment</Type><Key>S1</Key></DataSource></DataSourceCollection>");
+            Assert.Equal("CMP1", new XMLHelper(Interchange(string.Format(twoSources, Namespace))).UniversalTransaction().companycode);
             Assert.Null(new XMLHelper(Interchange(Shipment)).UniversalTransaction());
             Assert.Null(new XMLHelper(Shipment).UniversalTransaction());
         }

@@ -34,17 +34,12 @@ namespace Library.Helpers
             XmlNode node = null;
             if (isUniversalInterchangeFormat())
             {
-                // Checking the node first means the chained property access below only runs when
-                // the code element is present.
                 node = _xml.StringRemoveAllNamespaces().XMLGetNode("/UniversalInterchange/Body/UniversalTransaction/TransactionInfo/DataContext/Company/Code");
                 if (node != null)
                 {
-                    // The whole document is converted to JSON and deserialized only to read this
-                    // one value.
-                    var ui = JsonConvert.DeserializeObject<Universalinterchange>(_xml.XMLToJson());
                     key = new KeyFiles()
                     {
-                        companycode = ui.Body.UniversalTransaction.TransactionInfo.DataContext.Company.Code,
+                        companycode = node.InnerText,
                     };
                 }
             }
