@@ -20,11 +20,15 @@ namespace Library.Tests
         {
             string file = Path.Combine(Work, "a.xml"), copy = Path.Combine(Work, "b.xml");
             File.WriteAllText(file, "<UniversalShipment>é</UniversalShipment>");
-            byte[] text = Encoding.UTF8.GetBytes("hello gzip");
-            using var gzip = new MemoryStream();
-            using (var stream = new GZipStream(gzip, CompressionMode.Compress))
-                stream.Write(text, 0, text.Length);
-            string lengthPrefixed = Convert.ToBase64String(BitConverter.GetBytes(text.Length).Concat(gzip.ToArray()).ToArray());
+            static string LengthPrefixed(string value)
+            {
+                byte[] text = Encoding.UTF8.GetBytes(value);
+                using var gzip = new MemoryStream();
+                using (var stream = new GZipStream(gzip, CompressionMode.Compress))
+                    stream.Write(text, 0, text.Length);
+                return Convert.ToBase64String(BitConverter.GetBytes(text.Length).Concat(gzip.ToArray()).ToArray());
+            }
+            string longText = string.Join(",", Enumerable.Range(0, 20000));
 
             Assert.Equal("secret text", "secret text".Encrypt().Decrypt());
             Assert.Equal("secret text", "secret text".CreateMD5().DecryptMD5());
@@ -33,7 +37,8 @@ namespace Library.Tests
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(copy));
             Assert.Equal(file.FileToBase64(), File.ReadAllBytes(file).FileToBase64());
             Assert.Equal(File.ReadAllBytes(file), Crypt.Decompress(Convert.FromBase64String(file.CompressFileToBase64())));
-            Assert.Equal("hello gzip", lengthPrefixed.DecompressString());
+            Assert.Equal("hello gzip", LengthPrefixed("hello gzip").DecompressString());
+            Assert.Equal(longText, LengthPrefixed(longText).DecompressString());
             Assert.Equal(string.Empty, Path.Combine(Work, "missing").FileToBase64());
         }
 

@@ -177,7 +177,7 @@ namespace Library.Cryption
 
                 using (GZipStream gZipStream = new GZipStream(memoryStream, CompressionMode.Decompress))
                 {
-                    gZipStream.Read(buffer, 0, buffer.Length);
+                    gZipStream.ReadExactly(buffer, 0, buffer.Length);
                 }
 
                 return System.Text.Encoding.UTF8.GetString(buffer);
