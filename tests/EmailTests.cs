@@ -77,6 +77,10 @@ namespace Library.Tests
             Assert.False(EmailAddressValidator.Msdn("with space@example.com"));
             Assert.False(EmailAddressValidator.ReferenceSource("plainaddress"));
             Assert.False(EmailAddressValidator.ReferenceSource("two@@example.com"));
+            Assert.False(EmailAddressValidator.ReferenceSource(""));
+            // A quoted local part ends only at a quote after an even run of backslashes.
+            Assert.True(EmailAddressValidator.JStedfast("\"a\\\\\"@example.com"));
+            Assert.False(EmailAddressValidator.JStedfast("\"a\\\\\\\"@example.com"));
 
             // A domain without a dot: the parser takes it, the three pattern rules do not.
             Assert.True(EmailAddressValidator.ReferenceSource("admin@localhost"));

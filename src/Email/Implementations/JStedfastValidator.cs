@@ -40,7 +40,7 @@ namespace Library.Email.Implementations
                     else if (quoted[i] == '"' || quoted[i] < 32)
                         return false;
                 }
-                return !quoted.EndsWith("\\") || quoted.EndsWith("\\\\");
+                return (quoted.Length - quoted.TrimEnd('\\').Length) % 2 == 0;
             }
 
             return local.Split('.').All(atom => atom.Length > 0 && atom.All(c => char.IsLetterOrDigit(c) || AtomCharacters.IndexOf(c) >= 0 || c >= 128));

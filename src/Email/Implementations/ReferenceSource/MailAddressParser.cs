@@ -7,6 +7,8 @@ namespace Library.Email.Implementations.ReferenceSource.System.Net.Mail
     {
         public static global::System.Net.Mail.MailAddress ParseAddress(string data)
         {
+            if (string.IsNullOrEmpty(data))
+                throw new global::System.FormatException("The address is empty.");
             return new global::System.Net.Mail.MailAddress(data);
         }
     }
