@@ -51,16 +51,21 @@ namespace Library.Tests
         {
             string folder = FtpFolder("tozal"), orders = FtpFolder("CW_ORDERS/IN");
             string order = "<UniversalInterchange><Body><UniversalShipment><Shipment><DataContext><DataSourceCollection><DataSource><Type>OrderManagerOrder</Type><Key>O1</Key></DataSource></DataSourceCollection></DataContext></Shipment></UniversalShipment></Body></UniversalInterchange>";
-            string file = Incoming(order, "order.xml");
+            string file = Incoming(order, "order.xml"), customs = FtpFolder("CW_CUSTOMS/IN");
+            string declaration = Incoming(order.Replace("OrderManagerOrder", "CustomsDeclaration"), "declaration.xml");
 
             var ftp = Procedures.sftp_to_ftp(file, Log, Model(Ftp("/tozal")));
             var zalveria = Procedures.sftp_to_zalveria(file, Log, Model(Ftp(null)));
+            var brokerage = Procedures.sftp_to_zalveria(declaration, Log, Model(Ftp(null)));
             var missing = Procedures.sftp_to_zalveria(Incoming("<UniversalInterchange><Body/></UniversalInterchange>"), Log, Model(Ftp(null)));
 
             Assert.True(ftp.Item1, ftp.Item2);
             Assert.Equal(order, File.ReadAllText(Path.Combine(folder, "order.xml")));
             Assert.True(zalveria.Item1, zalveria.Item2);
+            Assert.True(brokerage.Item1, brokerage.Item2);
+            Assert.Equal(new[] { "order.xml" }, Directory.GetFiles(orders).Select(Path.GetFileName));
             Assert.Equal(order, File.ReadAllText(Path.Combine(orders, "order.xml")));
+            Assert.Equal(new[] { "declaration.xml" }, Directory.GetFiles(customs).Select(Path.GetFileName));
             Assert.False(missing.Item1);
             Assert.Contains("Datasource not found.", missing.Item2);
         }
@@ -123,6 +128,7 @@ namespace Library.Tests
             {
                 Assert.True(client.ConnectSFTP().status);
                 Assert.True(client.SDownloadFile(local, folder + "/a.txt").status);
+                Assert.False(client.SDownloadFile(local, folder + "/missing.txt").status);
                 Assert.True(client.SMoveFile(folder + "/a.txt", folder, "b.txt").status);
                 var listing = client.GetSFtpFileInfos(folder);
                 var info = client.GetFtpFileInfo(folder + "/b.txt");

@@ -269,9 +269,10 @@ namespace Library.FTP
             try
             {
                 log.Information($"Download " + FTPfilename + " to " + filename + ".");
-                using (Stream fileStream = System.IO.File.Create(filename))
+                using (Stream fileStream = System.IO.File.OpenWrite(filename))
                 {
                     Sclient.DownloadFile(FTPfilename, fileStream, (ftpLog) => log.Information(ftpLog.ToString()));
+                    fileStream.SetLength(fileStream.Position);
                 }
                 log.Information($"File Download Complete.");
             }
