@@ -48,11 +48,18 @@ namespace System.Data.SqlClient
             set { base.CommandText = ToSqlite(value); }
         }
 
+        /// <summary>Rewrites the T-SQL outside string literals; the literals' values stay as they are.</summary>
         public static string ToSqlite(string sql)
         {
             if (sql == null)
                 return sql;
-            sql = Regex.Replace(sql, @"\[?dbo\]?\.", "", RegexOptions.IgnoreCase);
+            return Regex.Replace(sql, @"'(?:[^']|'')*'|[^']+", part => part.Value[0] == '\'' ? part.Value : Rewrite(part.Value));
+        }
+
+        private static string Rewrite(string sql)
+        {
+            sql = Regex.Replace(sql, @"\[dbo\]\.|\bdbo\.", "", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bNVARCHAR\s*\(\s*\w+\s*\)", "TEXT COLLATE NOCASE", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"SCOPE_IDENTITY\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             return Regex.Replace(sql, @"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", "INTEGER", RegexOptions.IgnoreCase);
         }

@@ -32,7 +32,7 @@ namespace Library.Tests
             return JsonConvert.SerializeObject(new APIRecipientIntegrationModel
             {
                 msgpurpose = new tblMessagePurposeConfiguration { ProcedureId = 1, RecipientId = recipient, MessagePurpose = purpose, IsActive = true, IntegrationType = integrationType },
-                sends = new List<tblSend> { new tblSend { uri = "/out/a", type = "FOLDER" }, new tblSend { uri = "/out/b", type = "FOLDER" } },
+                sends = new List<tblSend> { new tblSend { uri = "/out/a", type = "FOLDER" }, new tblSend { uri = "/out/dbo.b", type = "FOLDER" } },
             });
         }
 
@@ -50,13 +50,13 @@ namespace Library.Tests
             Assert.Equal(1, purposes[0].ProcedureId);
             var sends = Query<tblSend>("SELECT * FROM tblSend ORDER BY id");
             Assert.Equal(new[] { purposes[0].Id, purposes[0].Id, purposes[1].Id, purposes[1].Id }, sends.Select(s => s.msgpurpose_id));
-            Assert.Equal("/out/b", sends[1].uri);
+            Assert.Equal("/out/dbo.b", sends[1].uri);
         }
 
         [Fact]
         public void GetIntegrationMessagesConfigListsThePurposesOfTheKnownTypes()
         {
-            Procedures.CreateMessagesConfig(Log, Purpose("RECIP1", "CUSTOMS"), _conn);
+            Procedures.CreateMessagesConfig(Log, Purpose("RECIP1", "CUSTOMS", "local"), _conn);
             Procedures.CreateMessagesConfig(Log, Purpose("RECIP2", "ORDERS", "UNKNOWN"), _conn);
             _db.ExecuteNonQuery("INSERT INTO tblProcedure (procedureName, dllFile, className) VALUES (@name, 'Library.dll', 'Library.Procedures')", new { name = "eadapter_to_folder" }).GetAwaiter().GetResult();
             _db.ExecuteNonQuery("INSERT INTO tblLogs (logfile, msgpurpose_id, datestamp) VALUES (@file, 1, '2024-01-02 03:04:05')", new { file = "log.txt" }).GetAwaiter().GetResult();
@@ -67,7 +67,7 @@ namespace Library.Tests
             var model = Assert.Single(all);
             Assert.Equal("RECIP1", model.msgpurpose.RecipientId);
             Assert.Equal("eadapter_to_folder", model.procedures.Single().procedureName);
-            Assert.Equal(new[] { "/out/a", "/out/b" }, model.sends.Select(s => s.uri));
+            Assert.Equal(new[] { "/out/a", "/out/dbo.b" }, model.sends.Select(s => s.uri));
             Assert.Equal(new System.DateTime(2024, 1, 2, 3, 4, 5), model.logs.Single().datestamp);
             Assert.Equal("RECIP2", byId.Single().msgpurpose.RecipientId);
             Assert.Equal(2, byId.Single().sends.Count);
