@@ -49,8 +49,9 @@ namespace Library.Tests
                 Assert.Equal("POST", r.Method);
                 Assert.Equal(Basic, r.Headers["Authorization"]);
                 Assert.Equal(Interchange, Payload(r.Body));
+                XElement message = XDocument.Parse(r.Body).Descendants().Single(e => e.Name.LocalName == "Message");
+                Assert.Equal(("COMP", "SRV", "PURPOSE"), ((string)message.Attribute("RecipientID"), (string)message.Attribute("ClientID"), (string)message.Attribute("MessagePurpose")));
             });
-            Assert.Contains("MessagePurpose=\"PURPOSE\"", _endpoint.Requests[1].Body);
         }
 
         [Fact]
