@@ -1,7 +1,8 @@
 // Stand-in for SQL Server, which cannot run here: System.Data.SqlClient.SqlConnection is a SQLite
 // connection (Microsoft.Data.Sqlite) whose "Data Source" is the database file; the other keys of the
 // connection string are ignored. Its commands turn the few T-SQL forms that the library and
-// src/schema.sql use into SQLite's, and keep CREATE PROCEDURE bodies so that a command of
+// src/schema.sql use into SQLite's (outside string literals; NVARCHAR columns compare without regard
+// to case, as under SQL Server's default collation), and keep CREATE PROCEDURE bodies so that a command of
 // CommandType.StoredProcedure runs the body with the call's parameters.
 using System.Data;
 using System.Data.Common;
