@@ -37,6 +37,7 @@ namespace Library.Tests
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(copy));
             Assert.Equal(file.FileToBase64(), File.ReadAllBytes(file).FileToBase64());
             Assert.Equal(File.ReadAllBytes(file), Crypt.Decompress(Convert.FromBase64String(file.CompressFileToBase64())));
+            Assert.Equal(File.ReadAllBytes(file), Crypt.Decompress(Convert.FromBase64String(file.Compress())));
             Assert.Equal("hello gzip", LengthPrefixed("hello gzip").DecompressString());
             Assert.Equal(longText, LengthPrefixed(longText).DecompressString());
             Assert.Equal(string.Empty, Path.Combine(Work, "missing").FileToBase64());

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -55,7 +56,7 @@ namespace Library.Cryption
                     memoryStream.Close();
                     cryptoStream.Close();
                     return Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount).TrimEnd("\0".ToCharArray())
-                    .Split(new string[] { "'" }, StringSplitOptions.RemoveEmptyEntries)[0]
+                    .Split(new string[] { "'" }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? string.Empty
                     ;
             }
              catch (Exception ex)
@@ -195,7 +196,7 @@ namespace Library.Cryption
                     gzipStream.Write(bytes, 0, bytes.Length);
                     gzipStream.Close();
 
-                    return Encoding.UTF8.GetString(memoryStream.ToArray());
+                    return Convert.ToBase64String(memoryStream.ToArray());
                 }
             }
         }
