@@ -70,8 +70,7 @@ namespace Library
             (string, string) result = (string.Empty, string.Empty);
             try
             {
-                // A new HttpClient is created per call and is never disposed.
-                HttpClient _httpclient = new HttpClient();
+                using HttpClient _httpclient = new HttpClient();
                 // 90 seconds; a timeout surfaces as a caught exception, not as an
                 // HttpRequestException.
                 _httpclient.Timeout = new TimeSpan(0, 0, 90);
@@ -137,12 +136,12 @@ namespace Library
             }
             catch (HttpRequestException httpRequestException)
             {
-                log.Error(string.Format("HttpRequestException Someting wrong with the request. Unable to connect. {0} {1}", uri, httpRequestException.Message), httpRequestException);
+                log.Error(httpRequestException, string.Format("HttpRequestException Someting wrong with the request. Unable to connect. {0} {1}", uri, httpRequestException.Message));
                 result = (string.Empty, string.Format("Someting wrong with the request. Unable to connect. {0} {1}", uri, httpRequestException.Message));
             }
             catch (Exception ex)
             {
-                log.Error(string.Format("Exception Someting wrong with the request. Unable to connect. {0} {1}", uri, ex.Message), ex);
+                log.Error(ex, string.Format("Exception Someting wrong with the request. Unable to connect. {0} {1}", uri, ex.Message));
                 result = (string.Empty, string.Format("Someting wrong with the request. Unable to connect. {0} {1}", uri, ex.Message));
             }
             return result;
@@ -157,7 +156,7 @@ namespace Library
             (string, string) result = (string.Empty, string.Empty);
             try
             {
-                HttpClient _httpclient = new HttpClient();
+                using HttpClient _httpclient = new HttpClient();
                 _httpclient.Timeout = new TimeSpan(0, 0, 90);
                 // Adding a null username or password header value throws and is reported by the
                 // generic catch.
@@ -204,12 +203,12 @@ namespace Library
             }
             catch (HttpRequestException httpRequestException)
             {
-                log.Error("Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message, httpRequestException);
+                log.Error(httpRequestException, "Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message);
                 result = (string.Empty, "Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message);
             }
             catch (Exception ex)
             {
-                log.Error("Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message, ex);
+                log.Error(ex, "Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message);
                 result = (string.Empty, "Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message);
             }
             return result;
@@ -224,7 +223,7 @@ namespace Library
             (string, string) result = (string.Empty, string.Empty);
             try
             {
-                HttpClient _httpclient = new HttpClient();
+                using HttpClient _httpclient = new HttpClient();
                 _httpclient.Timeout = new TimeSpan(0, 0, 90);
 
                 if (!string.IsNullOrWhiteSpace(password))
@@ -269,12 +268,12 @@ namespace Library
             }
             catch (HttpRequestException httpRequestException)
             {
-                log.Error("Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message, httpRequestException);
+                log.Error(httpRequestException, "Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message);
                 result = (string.Empty, "Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message);
             }
             catch (Exception ex)
             {
-                log.Error("Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message, ex);
+                log.Error(ex, "Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message);
                 result = (string.Empty, "Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message);
             }
             return result;
@@ -289,7 +288,7 @@ namespace Library
             (string, string) result = (string.Empty, string.Empty);
             try
             {
-                HttpClient _httpclient = new HttpClient();
+                using HttpClient _httpclient = new HttpClient();
                 _httpclient.Timeout = new TimeSpan(0, 0, 90);
 
                 if (!string.IsNullOrWhiteSpace(password))
@@ -303,9 +302,8 @@ namespace Library
                 }
 
                 log.Information(logsdescription);
-                // The full form content is logged, including any credential fields that callers
-                // put in the pairs.
-                log.Information("Content: " + JsonConvert.SerializeObject(content));
+                // Only the form's keys are logged, so credential fields stay out of the log.
+                log.Information("Content: " + JsonConvert.SerializeObject(content.Select(c => c.Key)));
                 log.Information("URI: " + uri);
 
                 using (var request = new HttpRequestMessage(method, uri))
@@ -323,12 +321,12 @@ namespace Library
             }
             catch (HttpRequestException httpRequestException)
             {
-                log.Error("Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message, httpRequestException);
+                log.Error(httpRequestException, "Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message);
                 result = (string.Empty, "Someting wrong with the request. Unable to connect. " + uri + " " + httpRequestException.Message);
             }
             catch (Exception ex)
             {
-                log.Error("Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message, ex);
+                log.Error(ex, "Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message);
                 result = (string.Empty, "Someting wrong with the request. Unable to connect. " + uri + " " + ex.Message);
             }
             return result;
@@ -469,15 +467,15 @@ namespace Library
                 // Check if value is not null before trying to convert to IEnumerable
                 if (value != null)
                 {
-                    // Every non-string enumerable becomes a list of dictionaries, so a List<int>
-                    // turns into a list of dictionaries of int's properties.
+                    // Every non-string enumerable becomes a list: strings and values such as numbers
+                    // stay as they are, other items become dictionaries of their properties.
                     if (value is System.Collections.IEnumerable enumerable && !(value is string))
                     {
-                        var list = new List<Dictionary<string, object>>();
+                        var list = new List<object>();
                         foreach (object item in enumerable)
                         {
                             // A null element throws a NullReferenceException at GetType.
-                            list.Add(item.ConvertToDictionary(useLowerCaseForKeys));
+                            list.Add(item is string || item.GetType().IsValueType ? item : item.ConvertToDictionary(useLowerCaseForKeys));
                         }
                         value = list;
                     }

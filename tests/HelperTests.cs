@@ -82,6 +82,8 @@ namespace Library.Tests
             Assert.Equal("deep", File.ReadAllText(Path.Combine(target, "sub", "deeper", "deep.txt")));
             Assert.True(Directory.Exists(Path.Combine(target, "empty")));
             Assert.False(File.Exists(Path.Combine(Work, "evil.txt")));
+            Assert.Throws<DirectoryNotFoundException>(() => ZipCompression.CompressDirectory(Path.Combine(Work, "missing"), Path.Combine(Work, "b.zip")));
+            Assert.Throws<FileNotFoundException>(() => ZipCompression.DecompressZipFile(Path.Combine(Work, "missing.zip"), target));
         }
 
         [Fact]
@@ -116,9 +118,12 @@ namespace Library.Tests
 
             var sendBack = send.ConvertToDictionary(true).ConvertToModel<tblSend>(true);
             var purposeBack = purpose.ConvertToDictionary(false).ConvertToModel<tblMessagePurposeConfiguration>();
+            var request = new APIUserRequestModel { list_id = new List<string> { "1", "2" }, id = "7" };
+            var requestBack = request.ConvertToDictionary(false).ConvertToModel<APIUserRequestModel>();
 
             Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(send), Newtonsoft.Json.JsonConvert.SerializeObject(sendBack));
             Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(purpose), Newtonsoft.Json.JsonConvert.SerializeObject(purposeBack));
+            Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(request), Newtonsoft.Json.JsonConvert.SerializeObject(requestBack));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using Library.Cryption;
 using Library.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Serilog;
 using System;
 using System.IO;
 using System.Linq;
@@ -158,15 +159,21 @@ namespace Library.Tests
             using var auth = new Endpoint(r => (200, "{\"token_type\":\"Bearer\",\"access_token\":\"TOKEN1\"}"));
             string settings = Path.Combine(Work, "oAuthSettings", "RECIP.bin");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
-            File.WriteAllText(settings, JsonConvert.SerializeObject(new DORRATEC_oAuth { uri = auth.Url, client_id = "cid", scope = "sc", client_secret = "cs", grant_type = "client_credentials" }));
+            File.WriteAllText(settings, JsonConvert.SerializeObject(new DORRATEC_oAuth { uri = auth.Url, client_id = "cid", scope = "sc", client_secret = "secret-cs", grant_type = "client_credentials" }));
             string file = Incoming(Shipment);
 
-            var result = Procedures.eadapter_to_dorratec(file, Log, Model(Send()));
+            string logfile = Path.Combine(Work, "dorratec.log");
+            (bool, string) result;
+            using (var log = new LoggerConfiguration().WriteTo.File(logfile).CreateLogger())
+                result = Procedures.eadapter_to_dorratec(file, log, Model(Send()));
 
             Assert.True(result.Item1, result.Item2);
+            string logged = File.ReadAllText(logfile);
+            Assert.Contains("client_secret", logged);
+            Assert.DoesNotContain("secret-cs", logged);
             var token = auth.Requests.Single();
             Assert.StartsWith("application/x-www-form-urlencoded", token.ContentType);
-            Assert.Equal("client_id=cid&scope=sc&client_secret=cs&grant_type=client_credentials", token.Body);
+            Assert.Equal("client_id=cid&scope=sc&client_secret=secret-cs&grant_type=client_credentials", token.Body);
             var post = _endpoint.Requests.Single();
             Assert.Equal("Bearer TOKEN1", post.Headers["Authorization"]);
             Assert.Equal(Shipment, post.Body);

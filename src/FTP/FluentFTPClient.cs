@@ -129,7 +129,7 @@ namespace Library.FTP
             catch (Exception ex)
             {
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
-                log.Error(ex.Message + " " + inner, ex);
+                log.Error(ex, ex.Message + " " + inner);
                 return (false, "Unable to connect to the host (" + FtpCredential.Uri + ")! " + ex.Message + " " + inner);
             }
         }
@@ -154,7 +154,7 @@ namespace Library.FTP
             catch (Exception ex)
             {
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
-                log.Error(ex.Message + " " + inner, ex);
+                log.Error(ex, ex.Message + " " + inner);
                 return (false, "Unable to connect to the host (" + FtpCredential.Uri + ")! " + ex.Message + " " + inner);
             }
         }
@@ -186,7 +186,7 @@ namespace Library.FTP
             catch (Exception ex)
             {
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
-                log.Error(ex.Message + " " + inner, ex);
+                log.Error(ex, ex.Message + " " + inner);
                 return (false, "Unable to connect to the host (" + FtpCredential.Uri + ")! " + ex.Message + " " + inner);
             }
         }
@@ -207,7 +207,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, filename + " " + ex.Message + " " + inner);
             }
@@ -234,7 +234,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, filename + " " + ex.Message + " " + inner);
             }
@@ -253,7 +253,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, filename + " " + ex.Message + " " + inner);
             }
@@ -278,7 +278,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, filename + " " + ex.Message + " " + inner);
             }
@@ -299,7 +299,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, sourcefile + " " + ex.Message + " " + inner);
             }
@@ -321,7 +321,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, sourcefile + " " + ex.Message + " " + inner);
             }
@@ -343,7 +343,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, localFolder + " " + ex.Message + " " + inner);
             }
@@ -364,7 +364,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, localFolder + " " + ex.Message + " " + inner);
             }
@@ -385,7 +385,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, ftpfolder + " " + ex.Message + " " + inner);
             }
@@ -403,7 +403,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, ftpfile + " " + ex.Message + " " + inner);
             }
@@ -421,7 +421,7 @@ namespace Library.FTP
             }
             catch (Exception ex)
             {
-                log.Error(ex.Message, ex);
+                log.Error(ex, ex.Message);
                 var inner = ex.InnerException != null ? ex.InnerException.Message : string.Empty;
                 return (false, ftpfile + " " + ex.Message + " " + inner);
             }

@@ -66,8 +66,7 @@ namespace Library.Helpers
         }
 
         /// <summary>
-        /// Errors are only written to the console, so a failed compression leaves the caller no
-        /// signal and possibly a partial zip file.
+        /// Errors are written to the console and thrown on to the caller.
         /// </summary>
         public static void CompressDirectory(string directoryPath, string zipFilePath)
         {
@@ -85,6 +84,7 @@ namespace Library.Helpers
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
@@ -111,8 +111,7 @@ namespace Library.Helpers
         }
 
         /// <summary>
-        /// Errors are only written to the console, so a failed extraction leaves the caller no
-        /// signal.
+        /// Errors are written to the console and thrown on to the caller.
         /// </summary>
         public static void DecompressZipFile(string zipFilePath, string extractPath)
         {
@@ -165,6 +164,7 @@ namespace Library.Helpers
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
     }
