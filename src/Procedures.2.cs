@@ -62,8 +62,8 @@ namespace Library
 
                     string responseData = string.Empty;
                     string jsonRequest = JsonConvert.SerializeObject(proxyLogin);
-                    var client = new HttpClient();
-                    var request = new HttpRequestMessage(HttpMethod.Post, recipientModel.sends[0].uri);
+                    using var client = new HttpClient();
+                    using var request = new HttpRequestMessage(HttpMethod.Post, recipientModel.sends[0].uri);
                     request.Headers.Add("Authorization", $"Basic {Convert.ToBase64String(Encoding.ASCII.GetBytes(recipientModel.sends[0].username + ":" + recipientModel.sends[0].password))}");
                     var content = new StringContent(jsonRequest, null, "application/json");
                     request.Content = content;
@@ -80,7 +80,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -132,9 +132,9 @@ namespace Library
                             ValueTuple<bool, string> status = client.Connect();
                             if (status.Item1)
                             {
-                                retVal = client.UploadFile(outboundXmlFile, send.enterprise_id, Path.GetFileName(outboundXmlFile));
-                                if (retVal.Item1)
-                                    retVal = new ValueTuple<bool, string>(true, string.Empty);
+                                ValueTuple<bool, string> result = client.UploadFile(outboundXmlFile, send.enterprise_id, Path.GetFileName(outboundXmlFile));
+                                if (!result.Item1)
+                                    return result;
                             }
                             else
                             {
@@ -148,7 +148,7 @@ namespace Library
                             switch ((FtpEncryptionMode)Enum.Parse(typeof(FtpEncryptionMode), send.company_code))
                             {
                                 case FtpEncryptionMode.Implicit:
-                                    port = !String.IsNullOrEmpty(send.server_id) && send.ToSafeInt() != 0 ? send.server_id.ToSafeInt() : 21;
+                                    port = !String.IsNullOrEmpty(send.server_id) && send.server_id.ToSafeInt() != 0 ? send.server_id.ToSafeInt() : 21;
                                     mode = FtpEncryptionMode.Implicit;
                                     break;
                                 case FtpEncryptionMode.Auto:
@@ -270,8 +270,10 @@ namespace Library
                         string subject = "DALRIVIO Integration: " + outboundXml.Name;
                         string content = "Please see the attachment file.";
 
-                        retVal = email.Send(send.uri, "noreply@mailhost.example", subject, outboundXmlFile, content, true);
+                        ValueTuple<bool, string> sent = email.Send(send.uri, "noreply@mailhost.example", subject, outboundXmlFile, content, true);
                         if (retVal.Item1)
+                            retVal = sent;
+                        if (sent.Item1)
                             log.Information($"Send Email Successful.");
                         else
                             log.Information($"Send Message UnSuccessful");
@@ -280,17 +282,18 @@ namespace Library
                     {
                         using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                         {
-                            error.Warning(JsonConvert.SerializeObject(recipientModel));
+                            error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                             error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                         }
                         log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
+                        retVal = new ValueTuple<bool, string>(false, recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                 }
                 if (!recipientModel.sends.Any())
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -320,7 +323,7 @@ namespace Library
         public static ValueTuple<bool, string> eadapter_to_folder(string outboundXmlFile, Logger log, RecipientIntegrationModel recipientModel)
         {
             log.Information($"START PROCEDURE NAME ==============>  eadapter_to_folder");
-            log.Information(JsonConvert.SerializeObject(recipientModel));
+            log.Information(JsonConvert.SerializeObject(recipientModel.msgpurpose));
             ValueTuple<bool, string> retVal = new ValueTuple<bool, string>(true, string.Empty);
             try
             {
@@ -401,7 +404,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -463,7 +466,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");

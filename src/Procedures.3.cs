@@ -1223,7 +1223,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -1315,7 +1315,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -1407,7 +1407,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -1487,7 +1487,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");

@@ -34,15 +34,18 @@ namespace Library
                         }, connection).Result;
                     if (!result.Item1)
                     {
+                        connection.Open();
+                        using IDbTransaction transaction = connection.BeginTransaction();
                         sqlQuery = Extensions.GenerateInsert("tblMessagePurposeConfiguration", thisValues, new List<string>() { "id" }, false);
-                        var msgId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();"));
+                        var msgId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();", transaction: transaction));
                         foreach (var item in thisItems.sends)
                         {
                             item.msgpurpose_id = msgId;
                             thisValues = Helper.ConvertToDictionary<tblSend>(item, true);
                             sqlQuery = Extensions.GenerateInsert("tblSend", thisValues, new List<string>() { "id" }, false);
-                            var sendId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();"));
+                            var sendId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();", transaction: transaction));
                         }
+                        transaction.Commit();
                     }
                 }
             }
@@ -78,15 +81,18 @@ namespace Library
                         }, connection).Result;
                     if (!result.Item1)
                     {
+                        connection.Open();
+                        using IDbTransaction transaction = connection.BeginTransaction();
                         sqlQuery = Extensions.GenerateInsert("tblMessagePurposeConfiguration", thisValues, new List<string>() { "id" }, false);
-                        var msgId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();"));
+                        var msgId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();", transaction: transaction));
                         foreach (var item in thisItems.sends)
                         {
                             item.msgpurpose_id = msgId;
                             thisValues = Helper.ConvertToDictionary<tblSend>(item, true);
                             sqlQuery = Extensions.GenerateInsert("tblSend", thisValues, new List<string>() { "id" }, false);
-                            var sendId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();"));
+                            var sendId = Convert.ToInt32(SQLHelper.SqlMapper.ExecuteScalar(connection, $"{sqlQuery};SELECT SCOPE_IDENTITY();", transaction: transaction));
                         }
+                        transaction.Commit();
                     }
                 }
             }
@@ -151,9 +157,9 @@ namespace Library
                 status = "200",
             };
             List<APIRecipientIntegrationModel> res = new List<APIRecipientIntegrationModel>();
-            var thisItem = JsonConvert.DeserializeObject<APIUserRequestModel>(userinput);
             try
             {
+                var thisItem = JsonConvert.DeserializeObject<APIUserRequestModel>(userinput);
                 using (IDbConnection connection = new SqlConnection(conn))
                 {
                     string queryString = "SELECT * FROM [dbo].[tblMessagePurposeConfiguration] WHERE id = @id";
@@ -193,9 +199,9 @@ namespace Library
                 status = "200",
             };
             List<APIRecipientIntegrationModel> res = new List<APIRecipientIntegrationModel>();
-            var thisItem = JsonConvert.DeserializeObject<APIUserRequestModel>(userinput);
             try
             {
+                var thisItem = JsonConvert.DeserializeObject<APIUserRequestModel>(userinput);
                 using (IDbConnection connection = new SqlConnection(conn))
                 {
                     tblLogs log1 = new tblLogs();

@@ -43,7 +43,7 @@ namespace Library
                     log.Information($"DB RecipientID                : {recipientModel.msgpurpose.RecipientId}");
                     log.Information($"Type                          : {recipientModel.sends[0].type}");
                     log.Information($"Sending Message               : {fileName} to {recipientModel.sends[0].uri}");
-                    log.Information($"Message Purpose               : {(messagePurpose.Count() == 2 ? (object)messagePurpose[1] : string.Empty)}");
+                    log.Information($"Message Purpose               : {messagePurpose}");
                     log.Information($"Recipient ID (DB CompanyCode) : {recipientModel.sends[0].company_code}");
                     log.Information($"Sender ID (DB ServerID)       : {recipientModel.sends[0].server_id}");
                     eAdaptorHelper.SendMessage(
@@ -61,7 +61,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -123,7 +123,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url. ");
@@ -178,6 +178,8 @@ namespace Library
                     var tValue = Helper.PostAsyncData("<UniversalTransaction>" + xValue.InnerXml + "</UniversalTransaction>", new Uri(recipientModel.sends[0].uri), recipientModel.sends[0].username, recipientModel.sends[0].password, log, "POST: Initiate Posting Data.", "application/xml", ""
                         ).GetAwaiter().GetResult();
                     log.Information($"{tValue}");
+                    if (tValue.Item1.ToLower().Contains("bad request") || String.IsNullOrWhiteSpace(tValue.Item1) || !String.IsNullOrEmpty(tValue.Item2))
+                        retVal = new ValueTuple<bool, string>(false, "Send Message UnSuccessful. " + tValue.Item2);
                 }
                 else
                 {
@@ -245,7 +247,7 @@ namespace Library
                     {
                         using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                         {
-                            error.Warning(JsonConvert.SerializeObject(recipientModel));
+                            error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                             error.Warning($"{recipientModel.msgpurpose.RecipientId} {tValue}");
                         }
                         log.Warning($"{tValue.Item2} {recipientModel.msgpurpose.RecipientId}");
@@ -261,7 +263,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url.");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url.");
@@ -323,7 +325,7 @@ namespace Library
                 {
                     using (Logger error = new LoggerConfiguration().WriteTo.File(GlobalVariables.Errorlogfile, rollingInterval: RollingInterval.Day, fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}").CreateLogger())
                     {
-                        error.Warning(JsonConvert.SerializeObject(recipientModel));
+                        error.Warning(JsonConvert.SerializeObject(recipientModel.msgpurpose));
                         error.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url.");
                     }
                     log.Warning(recipientModel.msgpurpose.RecipientId + " Please contact the developer to setup the Sending url.");
@@ -371,7 +373,7 @@ namespace Library
                     var xValue = Extensions.XMLGetNode(myxml, $"/UniversalTransaction");
                     if (myxml.Contains("UniversalInterchange"))
                         xValue = Extensions.XMLGetNode(myxml, "/UniversalInterchange/Body/UniversalTransaction");
-                    httpMethod method = httpMethod.GET;
+                    httpMethod method = httpMethod.POST;
                     var tValue = new ValueTuple<string, string>(string.Empty, string.Empty);
                     switch (method)
                     {
@@ -390,6 +392,8 @@ namespace Library
                             break;
                     }
                     log.Information(tValue.Item1 + " " + tValue.Item2);
+                    if (tValue.Item1.ToLower().Contains("bad request") || String.IsNullOrWhiteSpace(tValue.Item1) || !String.IsNullOrEmpty(tValue.Item2))
+                        retVal = new ValueTuple<bool, string>(false, "Send Message UnSuccessful. " + tValue.Item2);
 
                 }
                 else
@@ -399,6 +403,8 @@ namespace Library
                         xValue = Extensions.XMLGetNode(myxml, "/UniversalInterchange/Body/UniversalShipment");
                     var tValue = Helper.PostAsyncData("<UniversalShipment>" + xValue.InnerXml + "</UniversalShipment>", new Uri(recipientModel.sends[0].uri), recipientModel.sends[0].username, recipientModel.sends[0].password, log, "POST: Initiate Posting Data to LOGIXBOARD.", "application/xml", "").GetAwaiter().GetResult();
                     log.Information(tValue.Item1 + " " + tValue.Item2);
+                    if (tValue.Item1.ToLower().Contains("bad request") || String.IsNullOrWhiteSpace(tValue.Item1) || !String.IsNullOrEmpty(tValue.Item2))
+                        retVal = new ValueTuple<bool, string>(false, "Send Message UnSuccessful. " + tValue.Item2);
                 }
             }
             catch (Exception e)

@@ -26,7 +26,7 @@ namespace System.Data.SqlClient
 
         public override SqliteCommand CreateCommand()
         {
-            return new SqlCommand { Connection = this, CommandTimeout = DefaultTimeout };
+            return new SqlCommand { Connection = this, CommandTimeout = DefaultTimeout, Transaction = Transaction };
         }
     }
 

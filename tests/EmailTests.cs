@@ -24,13 +24,14 @@ namespace Library.Tests
         private MimeMessage[] Received => Directory.GetFiles(_mail).Select(f => MimeMessage.Load(f)).OrderBy(m => m.To.ToString()).ToArray();
 
         [Fact]
-        public void EadapterToEmailMailsTheFileToEveryAddressAndSkipsTheRest()
+        public void EadapterToEmailMailsTheFileToEveryAddressAndFailsForTheRest()
         {
             string file = Incoming("<UniversalShipment/>");
 
             var result = Procedures.eadapter_to_email(file, Log, Model(new tblSend { uri = "one@example.com" }, new tblSend { uri = "not an address" }, new tblSend { uri = "two@example.com" }));
 
-            Assert.True(result.Item1, result.Item2);
+            Assert.False(result.Item1);
+            Assert.Equal("RECIP Please contact the developer to setup the Sending url. ", result.Item2);
             MimeMessage[] mails = Received;
             Assert.Equal(new[] { "one@example.com", "two@example.com" }, mails.Select(m => m.To.Mailboxes.Single().Address));
             Assert.All(mails, mail =>

@@ -2,6 +2,9 @@ using Library.FTP;
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Library.Tests
@@ -44,6 +47,28 @@ namespace Library.Tests
             Assert.True(result.Item1, result.Item2);
             Assert.Equal("<UniversalShipment/>", File.ReadAllText(Path.Combine(plain, "file.xml")));
             Assert.Equal("<UniversalShipment/>", File.ReadAllText(Path.Combine(none, "file.xml")));
+        }
+
+        [Fact]
+        public void EadapterToFtpConnectsImplicitFtpsOnThePortOfServerId()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task<TcpClient> accepted = listener.AcceptTcpClientAsync();
+            accepted.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
+            tblSend send = Ftp("/plain", "Implicit");
+            send.server_id = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            try
+            {
+                var result = Procedures.eadapter_to_ftp(Incoming("<UniversalShipment/>"), Log, Model(send));
+
+                Assert.False(result.Item1);
+                Assert.True(accepted.IsCompletedSuccessfully);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace Library.Tests
     public class HttpDeliveryTests : TestBase
     {
         private const string Shipment = "<UniversalShipment xmlns=\"http://www.cargowise.com/Schemas/Universal/2011/11\"><Shipment><WayBillNumber>WB1</WayBillNumber></Shipment></UniversalShipment>";
+        private const string Transaction = "<UniversalTransaction xmlns=\"http://www.cargowise.com/Schemas/Universal/2011/11\"><TransactionInfo><Number>T1</Number></TransactionInfo></UniversalTransaction>";
         private const string Interchange = "<?xml version=\"1.0\" encoding=\"utf-8\"?><UniversalInterchange xmlns=\"http://www.cargowise.com/Schemas/Universal/2011/11\"><Header><SenderID>S</SenderID></Header><Body>" + Shipment + "</Body></UniversalInterchange>";
         private readonly Endpoint _endpoint = new Endpoint();
 
@@ -73,6 +74,9 @@ namespace Library.Tests
                 Assert.Equal("<UniversalShipment><Shipment><WayBillNumber>WB1</WayBillNumber></Shipment></UniversalShipment>", r.Body);
             });
             Assert.Equal(2, _endpoint.Requests.Count);
+            var transaction = Procedures.eadapter_to_inboundeadapter2(Incoming(Transaction, "t.xml"), Log, JsonConvert.DeserializeObject<RecipientIntegrationModel>(Model(Send())));
+            Assert.True(transaction.Item1, transaction.Item2);
+            Assert.Equal(("POST", "<UniversalTransaction><TransactionInfo><Number>T1</Number></TransactionInfo></UniversalTransaction>"), (_endpoint.Requests[2].Method, _endpoint.Requests[2].Body));
         }
 
         [Fact]
@@ -217,6 +221,11 @@ namespace Library.Tests
             var text = Procedures.eadapter_to_xmleventapi_contentTypeText(file, Log, Model(bad));
             var soap = Procedures.eadapter_to_soap(file, Log, Model(error));
             var api = Procedures.eadapter_to_api(file, Log, Model(bad));
+            var application = Procedures.eadapter_to_xmleventapi_contentTypeApplication(file, Log, Model(bad));
+            string transaction = Incoming(Transaction, "t.xml");
+            var inbound = Procedures.eadapter_to_inboundeadapter(transaction, Log, Model(bad));
+            var inbound2 = Procedures.eadapter_to_inboundeadapter2(transaction, Log, JsonConvert.DeserializeObject<RecipientIntegrationModel>(Model(bad)));
+            var inbound2Shipment = Procedures.eadapter_to_inboundeadapter2(file, Log, JsonConvert.DeserializeObject<RecipientIntegrationModel>(Model(error)));
 
             Assert.False(outbound.Item1);
             Assert.Contains("500", outbound.Item2);
@@ -226,6 +235,9 @@ namespace Library.Tests
             Assert.Contains("InternalServerError", soap.Item2);
             Assert.False(api.Item1);
             Assert.Contains("400", api.Item2);
+            Assert.All(new[] { application, inbound, inbound2, inbound2Shipment }, r => Assert.False(r.Item1));
+            Assert.Contains("\"RecipientId\":\"RECIP\"", ErrorLog());
+            Assert.DoesNotContain("secret", ErrorLog());
         }
     }
 }

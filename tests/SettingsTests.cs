@@ -54,6 +54,20 @@ namespace Library.Tests
         }
 
         [Fact]
+        public void CreateMessagesConfigThatFailsLeavesNoPurposeBehind()
+        {
+            string withoutSends = Purpose("RECIP1", "CUSTOMS").Replace(",\"sends\":[", ",\"none\":[");
+
+            string failed = Procedures.CreateMessagesConfig(Log, withoutSends, _conn);
+            string retried = Procedures.CreateMessagesConfig(Log, Purpose("RECIP1", "CUSTOMS"), _conn);
+
+            Assert.StartsWith("ERROR: ", (string)JObject.Parse(failed)["message"]);
+            Assert.Equal("Success", (string)JObject.Parse(retried)["message"]);
+            Assert.Single(Query<tblMessagePurposeConfiguration>("SELECT * FROM tblMessagePurposeConfiguration"));
+            Assert.Equal(2, Query<tblSend>("SELECT * FROM tblSend").Count);
+        }
+
+        [Fact]
         public void GetIntegrationMessagesConfigListsThePurposesOfTheKnownTypes()
         {
             Procedures.CreateMessagesConfig(Log, Purpose("RECIP1", "CUSTOMS", "local"), _conn);

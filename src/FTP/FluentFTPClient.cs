@@ -135,15 +135,15 @@ namespace Library.FTP
         }
 
         /// <summary>
-        /// Implicit FTPS always uses port 990 and overrides the argument; other modes use the given
-        /// port.
+        /// Implicit FTPS on the default port 21 uses port 990 instead; other ports and modes use
+        /// the given port.
         /// </summary>
         public (bool status, string message) Connect(FtpEncryptionMode EncryptionMode, int port = 21)
         {
             try
             {
                 // create an FTP client
-                port = EncryptionMode == FtpEncryptionMode.Implicit ? 990 : port;
+                port = EncryptionMode == FtpEncryptionMode.Implicit && port == 21 ? 990 : port;
                 log.Information($"Attempt Ftp Connection");
                 client = new FtpClient(FtpCredential.Uri, FtpCredential.Userame, FtpCredential.password, port);
                 client.Config.EncryptionMode = EncryptionMode;
