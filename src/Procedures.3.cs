@@ -139,13 +139,14 @@ namespace Library
                                             "<IsPublished>" + item["IsPublished"].InnerText + "</IsPublished>" +
                                             "<SaveDateUTC>" + item["SaveDateUTC"].InnerText + "</SaveDateUTC></AttachedDocument>" +
                                             "</AttachedDocumentCollection></Event></UniversalEvent>";
-                                    responseResult.Item1 += Helper.PostAsyncData(retXml,
+                                    string eventResult = Helper.PostAsyncData(retXml,
                                             new Uri(recipientModel.sends[0].uri),
                                             recipientModel.sends[0].username,
                                             recipientModel.sends[0].password,
                                             log, "POST: Initiate Posting Data to Cargowise.", "application/xml", "").GetAwaiter().GetResult().Item1;
+                                    responseResult.Item1 += eventResult;
 
-                                    if (String.IsNullOrWhiteSpace(responseResult.Item1))
+                                    if (String.IsNullOrWhiteSpace(eventResult))
                                         return new ValueTuple<bool, string>(false, "Send Message UnSuccessful. Empty Cargowise response.");
 
                                 }
@@ -155,7 +156,7 @@ namespace Library
                         if (!String.IsNullOrEmpty(responseResult.Item1))
                         {
                             File.AppendAllText(IntegrationConsoles.globalVariables.CWResponseFolder.isDirectoryExist() + "/" + fileInfo.Name, responseResult.Item1);
-                            if (File.Exists(IntegrationConsoles.globalVariables.SuccessFolder.isDirectoryExist() + "/" + fileInfo.Name))
+                            if (!File.Exists(IntegrationConsoles.globalVariables.SuccessFolder.isDirectoryExist() + "/" + fileInfo.Name))
                             {
                                 fileInfo.CopyTo(IntegrationConsoles.globalVariables.SuccessFolder.isDirectoryExist() + "/" + fileInfo.Name, true);
                             }
@@ -283,6 +284,7 @@ namespace Library
                                 string array = string.Empty;
                                 foreach (XmlNode item in suburchase)
                                 {
+                                    strCustomField = string.Empty;
                                     var fourthDatas = Extensions.XMLGetNodes(item.OuterXml, $"/SubShipment/DataContext/DataSourceCollection/DataSource");
                                     string subect = "";
                                     foreach (XmlNode subdata in fourthDatas)
@@ -466,7 +468,7 @@ namespace Library
                                 "<Shipment>" +
                                 "<DataContext>" +
                                 "<DataTargetCollection>" +
-                                $"<DataTarget><Type>{xValue.InnerText}</Type><Key>{oldKey.InnerText}</Key></DataTarget>" +
+                                $"<DataTarget><Type>{xValue.InnerText}</Type><Key>{oldKey?.InnerText}</Key></DataTarget>" +
                                 "</DataTargetCollection>" +
                                 (firstData == null ? "" : ("<Company><Code>" + recipientModel.sends[0].company_code + "</Code></Company>")) +
                                 ("<EnterpriseID>" + recipientModel.sends[0].enterprise_id + "</EnterpriseID>") +
@@ -493,7 +495,7 @@ namespace Library
                                 new Uri(recipientModel.sends[0].uri),
                                 recipientModel.sends[0].username,
                                 recipientModel.sends[0].password,
-                                log, "POST: Initiate Posting " + xValue.InnerText + "-" + oldKey.InnerText + " Data to Cargowise.",
+                                log, "POST: Initiate Posting " + xValue.InnerText + "-" + oldKey?.InnerText + " Data to Cargowise.",
                                 "application/xml",
                                 "").GetAwaiter().GetResult();
                         }
@@ -605,6 +607,7 @@ namespace Library
                         string array = string.Empty;
                         foreach (XmlNode item in suburchase)
                         {
+                            strCustomField = string.Empty;
                             var fourthDatas = Extensions.XMLGetNodes(item.OuterXml, $"/SubShipment/DataContext/DataSourceCollection/DataSource");
                             string subect = "";
                             foreach (XmlNode subdata in fourthDatas)
@@ -712,13 +715,14 @@ namespace Library
                                         "<IsPublished>" + item["IsPublished"].InnerText + "</IsPublished>" +
                                         "<SaveDateUTC>" + item["SaveDateUTC"].InnerText + "</SaveDateUTC></AttachedDocument>" +
                                         "</AttachedDocumentCollection></Event></UniversalEvent>";
-                                responseResult.Item1 += Helper.PostAsyncData(retXml,
+                                string eventResult = Helper.PostAsyncData(retXml,
                                         new Uri(recipientModel.sends[0].uri),
                                         recipientModel.sends[0].username,
                                         recipientModel.sends[0].password,
                                         log, "POST: Initiate Posting Data to Cargowise.", "application/xml", "").GetAwaiter().GetResult().Item1;
+                                responseResult.Item1 += eventResult;
 
-                                if (String.IsNullOrWhiteSpace(responseResult.Item1))
+                                if (String.IsNullOrWhiteSpace(eventResult))
                                     return new ValueTuple<bool, string>(false, "Send Message UnSuccessful. Empty Cargowise Response.");
 
                             }
@@ -778,7 +782,7 @@ namespace Library
                         string _destination = recipientModel.sends[1].uri.isDirectoryExist();
                         string _docType = "DEFAULT";
                         if (_doctype.ToLower().Contains("shipment")) _docType = "SHIPMENT";
-                        else if (_doctype.ToLower().Contains("console")) _docType = "SHIPMENT";
+                        else if (_doctype.ToLower().Contains("consol")) _docType = "SHIPMENT";
                         else if (_doctype.ToLower().Contains("customsdeclaration")) _docType = "BROKERAGE";
 
                         string _fileName = string.Empty;
@@ -1126,7 +1130,7 @@ namespace Library
                     {
                         ValueTuple<bool, string> result = client.SUploadFile(outboundXmlFile, recipientModel.sends[0].enterprise_id, fileName, true);
                         if (!result.Item1)
-                            result = new ValueTuple<bool, string>(true, string.Empty);
+                            return result;
                     }
                     else
                     {
@@ -1196,9 +1200,9 @@ namespace Library
                                                     </Payload>
                                                 </SendStreamRequest>
                                             </s:Body>
-                                        </s:Envelope>", trackingId, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
-                                                        DateTime.Now.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
-                                                        trackingId, recipientModel.sends[0].server_id, recipientModel.sends[0].server_id,
+                                        </s:Envelope>", trackingId, DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
+                                                        DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
+                                                        trackingId, recipientModel.sends[0].server_id, recipientModel.sends[0].password,
                                                         recipientModel.msgpurpose.RecipientId, trackingId, base64String);
 
                     var tValue = Helper.PostAsyncSoapData(messageBody,
@@ -1290,7 +1294,7 @@ namespace Library
                                                     </Payload>
                                                 </SendStreamRequest>
                                             </s:Body>
-                                        </s:Envelope>", trackingId, DateTime.Now, DateTime.Now.AddDays(1),
+                                        </s:Envelope>", trackingId, DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture), DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
                                                         recipientModel.sends[0].server_id, recipientModel.msgpurpose.RecipientId,
                                                         trackingId, base64String);
 
@@ -1382,7 +1386,7 @@ namespace Library
                                                     </Payload>
                                                 </SendStreamRequest>
                                             </s:Body>
-                                        </s:Envelope>", trackingId, DateTime.Now, DateTime.Now.AddDays(1),
+                                        </s:Envelope>", trackingId, DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture), DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
                                                         recipientModel.sends[0].server_id, recipientModel.msgpurpose.RecipientId,
                                                         trackingId, base64String);
 
@@ -1481,7 +1485,8 @@ namespace Library
                             log.Information($"Send Message Successful.");
                         }
                     }
-                    
+                    else
+                        retVal = new ValueTuple<bool, string>(false, $"Send Message UnSuccessful. No access token. {authResult.Item2}");
                 }
                 else
                 {

@@ -44,6 +44,7 @@ namespace Library.Tests
             Assert.Contains("<EventType>DIM</EventType>", dim);
             Assert.Contains("<FileName>invoice.pdf</FileName><ImageData>QUJD</ImageData><Type><Code>INV</Code></Type>", dim);
             Assert.Equal(Answer + "<Accepted/>", File.ReadAllText(Path.Combine(IntegrationConsoles.globalVariables.CWResponseFolder, "file.xml")));
+            Assert.Equal(File.ReadAllText(file), File.ReadAllText(Path.Combine(IntegrationConsoles.globalVariables.SuccessFolder, "file.xml")));
         }
 
         [Fact]
@@ -109,13 +110,30 @@ namespace Library.Tests
         }
 
         [Fact]
-        public void ExportGivesASubShipmentWithoutCustomizedFieldsItsOriginalFields()
+        public void ExportOriginalNotesANoMatchAnswerWithoutAKey()
+        {
+            using var cargowise = new Endpoint(r => (200, "<UniversalResponse><Status>ERR</Status><ProcessingLog>AR001 - No match</ProcessingLog></UniversalResponse>"));
+            string file = Incoming("<UniversalTransaction" + Namespace + "><TransactionInfo><DataContext>"
+                + "<DataSourceCollection><DataSource><Type>AccountsReceivableInvoice</Type><Key>AR001</Key></DataSource></DataSourceCollection>"
+                + "<Company><Code>OLD</Code></Company><EnterpriseID>OLDE</EnterpriseID><ServerID>OLDS</ServerID></DataContext>"
+                + "<Description>x</Description></TransactionInfo></UniversalTransaction>");
+
+            var result = Procedures.export_to_cargowise_original(file, Log, Recipient(cargowise.Url, false));
+
+            Assert.True(result.Item1, result.Item2);
+            Assert.Equal(2, cargowise.Requests.Count);
+            Assert.Contains("<Description>Unmatched Data</Description>", cargowise.Requests[1].Body);
+        }
+
+        [Fact]
+        public void ExportGivesEachSubShipmentWithoutCustomizedFieldsItsOriginalFields()
         {
             using var cargowise = new Endpoint(r => (200, "<Accepted/>"));
             string file = Incoming("<UniversalShipment" + Namespace + "><Shipment><DataContext><DataSourceCollection>"
                 + "<DataSource><Type>ForwardingConsol</Type><Key>C001</Key></DataSource><DataSource><Type>ForwardingShipment</Type><Key>S001</Key></DataSource></DataSourceCollection></DataContext>"
                 + "<SubShipmentCollection><SubShipment><DataContext><DataSourceCollection><DataSource><Type>ForwardingShipment</Type><Key>S001</Key></DataSource></DataSourceCollection></DataContext>"
-                + "<WayBillNumber>HB1</WayBillNumber></SubShipment></SubShipmentCollection></Shipment></UniversalShipment>");
+                + "<WayBillNumber>HB1</WayBillNumber></SubShipment><SubShipment><DataContext><DataSourceCollection><DataSource><Type>ForwardingShipment</Type><Key>S001</Key></DataSource></DataSourceCollection></DataContext>"
+                + "<WayBillNumber>HB2</WayBillNumber></SubShipment></SubShipmentCollection></Shipment></UniversalShipment>");
             const string subShipment = "<WayBillNumber>HB1</WayBillNumber><CustomizedFieldCollection><CustomizedField><DataType>String</DataType><Key>Original_ForwardingShipment</Key><Value>S001</Value></CustomizedField></CustomizedFieldCollection></SubShipment>";
 
             var export = Procedures.export_to_cargowise(file, Log, Recipient("http://unused", false));
@@ -123,8 +141,11 @@ namespace Library.Tests
 
             Assert.True(export.Item1, export.Item2);
             Assert.True(original.Item1, original.Item2);
-            Assert.Contains(subShipment, File.ReadAllText(Path.Combine(IntegrationConsoles.globalVariables.ConvertedFolder, "ForwardingShipment S001.xml")));
-            Assert.Contains(subShipment, cargowise.Requests.Single().Body);
+            foreach (string posted in new[] { File.ReadAllText(Path.Combine(IntegrationConsoles.globalVariables.ConvertedFolder, "ForwardingShipment S001.xml")), cargowise.Requests.Single().Body })
+            {
+                Assert.Contains(subShipment, posted);
+                Assert.Contains(subShipment.Replace("HB1", "HB2"), posted);
+            }
         }
 
         [Fact]

@@ -177,6 +177,7 @@ namespace Library.Tests
             var sftpLogin = Procedures.eadapter_to_sftp(file, Log, Model(sftp));
             var ftpFolder = Procedures.sftp_to_ftp(file, Log, Model(Ftp("/missing-folder")));
             var sftpFolder = Procedures.eadapter_to_sftp(file, Log, Model(Sftp(SftpDir + "/missing-folder")));
+            var folderToSftp = Procedures.folder_to_sftp(file, Log, Model(Sftp(SftpDir + "/missing-folder")));
 
             Assert.False(ftpLogin.Item1);
             Assert.Contains("Unable to connect to the host (127.0.0.1)!", ftpLogin.Item2);
@@ -186,6 +187,8 @@ namespace Library.Tests
             Assert.Contains(file, ftpFolder.Item2);
             Assert.False(sftpFolder.Item1);
             Assert.Contains("No such file", sftpFolder.Item2);
+            Assert.False(folderToSftp.Item1);
+            Assert.Contains("No such file", folderToSftp.Item2);
         }
     }
 }

@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
 using System.Xml.Linq;
 using Xunit;
 
@@ -140,9 +141,21 @@ namespace Library.Tests
             string file = Incoming(Shipment, $"XUS_{guid}.xml");
             var model = JsonConvert.DeserializeObject<RecipientIntegrationModel>(Model(Send()));
 
-            var plain = Procedures.eadaptor_to_soapenvelop(file, Log, Model(Send()));
-            var contentType = Procedures.eadaptor_to_soapenvelop_contenttype(file, Log, model, "text/xml");
-            var header = Procedures.eadaptor_to_soapenvelop_header(file, Log, model);
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            (bool, string) plain, contentType, header;
+            try
+            {
+                plain = Procedures.eadaptor_to_soapenvelop(file, Log, Model(Send()));
+                contentType = Procedures.eadaptor_to_soapenvelop_contenttype(file, Log, model, "text/xml");
+                header = Procedures.eadaptor_to_soapenvelop_header(file, Log, model);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             Assert.True(plain.Item1, plain.Item2);
             Assert.True(contentType.Item1, contentType.Item2);
@@ -153,8 +166,11 @@ namespace Library.Tests
                 Assert.Equal("http://CargoWise.com/eHub/2010/06/eAdapterStreamedService/SendStream", r.Headers["soapAction"]);
                 Assert.Contains($"TrackingID=\"{guid}\"", r.Body);
                 Assert.Equal(Shipment, Payload(r.Body));
+                string created = XDocument.Parse(r.Body).Descendants().Single(e => e.Name.LocalName == "Created").Value;
+                Assert.InRange(XmlConvert.ToDateTime(created, XmlDateTimeSerializationMode.Utc), DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow);
             });
             Assert.StartsWith("text/xml", _endpoint.Requests[1].ContentType);
+            Assert.Equal("secret", XDocument.Parse(_endpoint.Requests[1].Body).Descendants().Single(e => e.Name.LocalName == "Password").Value);
         }
 
         [Fact]
@@ -181,6 +197,20 @@ namespace Library.Tests
             var post = _endpoint.Requests.Single();
             Assert.Equal("Bearer TOKEN1", post.Headers["Authorization"]);
             Assert.Equal(Shipment, post.Body);
+        }
+
+        [Fact]
+        public void DorratecWithoutAnAccessTokenSendsNothingAndFails()
+        {
+            using var auth = new Endpoint(r => (200, "{\"token_type\":\"Bearer\"}"));
+            string settings = Path.Combine(Work, "oAuthSettings", "RECIP.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            File.WriteAllText(settings, JsonConvert.SerializeObject(new DORRATEC_oAuth { uri = auth.Url, client_id = "cid", scope = "sc", client_secret = "cs", grant_type = "client_credentials" }));
+
+            var result = Procedures.eadapter_to_dorratec(Incoming(Shipment), Log, Model(Send()));
+
+            Assert.False(result.Item1);
+            Assert.Empty(_endpoint.Requests);
         }
 
         [Fact]
