@@ -30,6 +30,14 @@ namespace Library.Tests
             return Encoding.UTF8.GetString(Crypt.Decompress(Convert.FromBase64String(message)));
         }
 
+        /// <summary>The recipient's OAuth settings file, as eadapter_to_dorratec reads it.</summary>
+        private void OAuthSettings(string uri)
+        {
+            string settings = Path.Combine(Work, "oAuthSettings", "RECIP.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            File.WriteAllText(settings, JsonConvert.SerializeObject(new DORRATEC_oAuth { uri = uri, client_id = "cid", scope = "sc", client_secret = "secret-cs", grant_type = "client_credentials" }));
+        }
+
         public override void Dispose()
         {
             _endpoint.Dispose();
@@ -177,9 +185,7 @@ namespace Library.Tests
         public void DorratecGetsATokenThenPostsWithBearer()
         {
             using var auth = new Endpoint(r => (200, "{\"token_type\":\"Bearer\",\"access_token\":\"TOKEN1\"}"));
-            string settings = Path.Combine(Work, "oAuthSettings", "RECIP.bin");
-            Directory.CreateDirectory(Path.GetDirectoryName(settings));
-            File.WriteAllText(settings, JsonConvert.SerializeObject(new DORRATEC_oAuth { uri = auth.Url, client_id = "cid", scope = "sc", client_secret = "secret-cs", grant_type = "client_credentials" }));
+            OAuthSettings(auth.Url);
             string file = Incoming(Shipment);
 
             string logfile = Path.Combine(Work, "dorratec.log");
@@ -203,9 +209,7 @@ namespace Library.Tests
         public void DorratecWithoutAnAccessTokenSendsNothingAndFails()
         {
             using var auth = new Endpoint(r => (200, "{\"token_type\":\"Bearer\"}"));
-            string settings = Path.Combine(Work, "oAuthSettings", "RECIP.bin");
-            Directory.CreateDirectory(Path.GetDirectoryName(settings));
-            File.WriteAllText(settings, JsonConvert.SerializeObject(new DORRATEC_oAuth { uri = auth.Url, client_id = "cid", scope = "sc", client_secret = "cs", grant_type = "client_credentials" }));
+            OAuthSettings(auth.Url);
 
             var result = Procedures.eadapter_to_dorratec(Incoming(Shipment), Log, Model(Send()));
 
